@@ -70,7 +70,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
             {
                if (processModule.FileName == this.targetVpuFileName)
                {
-                  this.TargetBaseAddress = processModule.BaseAddress.ToInt32();
+                  this.TargetBaseAddress = processModule.BaseAddress.ToInt64();
                   break;
                }
             }
@@ -96,7 +96,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
          SymbolTable.Import(symbolTableFileName);
       }
 
-      public int TargetBaseAddress { get; private set; }
+      public long TargetBaseAddress { get; private set; }
 
       public ISymbolTable SymbolTable { get; private set; }
 

@@ -1,4 +1,3 @@
-using torneTec.Veos.Common.Libraries.XmlTool;
 using torneTec.Veos.Components.SimulationModuleManager.Utility;
 
 namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
