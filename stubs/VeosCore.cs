@@ -140,7 +140,7 @@ namespace torneTec.Veos.Common.Libraries.VeosCore
     public static class OffSimMessageForwarder
     {
         /// <summary>
-        /// Writes the text of a message to the simulator output.
+        /// Writes the text of a message, built from its module, numbers, code, kind and parameters, to the simulator output.
         /// </summary>
         /// <param name="message">The message.</param>
         /// <param name="messageType">How the message is forwarded.</param>
@@ -149,11 +149,12 @@ namespace torneTec.Veos.Common.Libraries.VeosCore
         {
             string text = string.Format(
                 CultureInfo.InvariantCulture,
-                "{0} {1}.{2}.{3} ({4}): {5}",
+                "{0} {1}.{2}.{3} {4} ({5}). {6}",
                 message.ModuleName,
                 message.MainModuleNumber,
                 message.SubModuleNumber,
                 message.MessageCode,
+                message.GetType().Name,
                 message.Severity,
                 string.Join(", ", message.Parameters));
             SimulatorOutput.WriteLine(text, OutputMode.Trace);

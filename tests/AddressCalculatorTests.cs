@@ -26,7 +26,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
             { BaseType.Float, Alignment.Align4 },
         });
 
-        private readonly Dictionary<string, IDataTypeDescriptor> variables = new Dictionary<string, IDataTypeDescriptor>
+        internal static readonly Dictionary<string, IDataTypeDescriptor> Variables = new Dictionary<string, IDataTypeDescriptor>
         {
             ["controller"] = new RecordDataTypeDescriptor
             {
@@ -59,14 +59,14 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
         [InlineData("controller", "controller.limits[1]", 12)]
         public void ComputeAddressGivesTheOffsetOfC(string variable, string elementPath, uint offset)
         {
-            Assert.Equal(Base + offset, this.calculator.ComputeAddress(elementPath, this.variables[variable], Base));
+            Assert.Equal(Base + offset, this.calculator.ComputeAddress(elementPath, Variables[variable], Base));
         }
 
         [Fact]
         public void ComputeAddressRejectsMissingDescriptorAndUnmatchedPath()
         {
             Assert.Throws<SimulationModuleManagerBaseException>(() => this.calculator.ComputeAddress("controller.mode", null, Base));
-            Assert.Throws<SimulationModuleManagerBaseException>(() => this.calculator.ComputeAddress("controller", this.variables["controller"], Base));
+            Assert.Throws<SimulationModuleManagerBaseException>(() => this.calculator.ComputeAddress("controller", Variables["controller"], Base));
         }
     }
 }
