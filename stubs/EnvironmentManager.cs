@@ -63,8 +63,5 @@ namespace torneTec.Veos.Libraries.EnvironmentManager.Exceptions
     /// </summary>
     public class EnvironmentManagerException : Exception
     {
-        public EnvironmentManagerException(string message) : base(message)
-        {
-        }
     }
 }
