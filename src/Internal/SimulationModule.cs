@@ -383,7 +383,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
             {
                OffSimMessageForwarder.Submit(new TLSRErrorDetailMessage(e.Message), OffSimMessageType.Trace);
                string pilLicenseCheckFailed = OffSimMessageForwarder.Submit(new PilLicenseCheckFailed(), OffSimMessageType.Trace);
-               SimulatorOutput.WriteLine("SimulationModuleManager", pilLicenseCheckFailed + "Exception: " + e.ToString(), OutputMode.Error);
+               SimulatorOutput.WriteLine(SimulationModuleManagerComponent.ModuleName, pilLicenseCheckFailed + "Exception: " + e.ToString(), OutputMode.Error);
                throw new SimulationModuleCreateException(pilLicenseCheckFailed);
             }
             catch (TLSRBaseException e)
@@ -392,7 +392,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
                StringBuilder errorCode = new StringBuilder();
                errorCode.AppendFormat("0x{0:x8}", e.ErrorCode);
                string downloadError = OffSimMessageForwarder.Submit(new DownloadError(this.targetVpuFileName, errorCode.ToString()), OffSimMessageType.Trace);
-               SimulatorOutput.WriteLine("SimulationModuleManager", downloadError + "Exception: " + e.ToString(), OutputMode.Error);
+               SimulatorOutput.WriteLine(SimulationModuleManagerComponent.ModuleName, downloadError + "Exception: " + e.ToString(), OutputMode.Error);
                throw new SimulationModuleCreateException(downloadError);
             }
 

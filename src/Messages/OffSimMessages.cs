@@ -17,9 +17,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public TLSRBaseErrorMessage(string errorCode) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 19;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(errorCode);
@@ -36,9 +36,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public CallbackServiceNotDefinedErrorMessage(string serviceId) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 20;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(serviceId);
@@ -55,9 +55,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public AddressCalculatorNoMatch() : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 25;
             this.DialogFormat = DialogFormat.DialogOk;
         }
@@ -73,9 +73,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public AddressCalculatorDataDescError() : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 26;
             this.DialogFormat = DialogFormat.DialogOk;
         }
@@ -92,9 +92,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public SimulationModuleVarDescError() : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 27;
             this.DialogFormat = DialogFormat.DialogOk;
         }
@@ -110,9 +110,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public SymbolNameNotFound(string param1) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 28;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(param1);
@@ -129,9 +129,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public SymbolTableFileNotFound(string param1) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 29;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(param1);
@@ -148,9 +148,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public SymbolTableFormatMismatch(string param1) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 30;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(param1);
@@ -167,9 +167,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public DuplicateSymbolName(string param1) : base(Severity.SeverityInformation)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 31;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(param1);
@@ -186,9 +186,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public PilLicenseCheckFailed() : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 33;
             this.DialogFormat = DialogFormat.DialogOk;
         }
@@ -204,9 +204,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public DownloadError(string param1, string param2) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 34;
             this.DialogFormat = DialogFormat.DialogOk;
             this.AddParameter(param1);
@@ -224,9 +224,9 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// </summary>
         public TLSRErrorDetailMessage(string tlsrMessage) : base(Severity.SeverityError)
         {
-            this.ModuleName = "SimulationModuleManager";
-            this.MainModuleNumber = 99;
-            this.SubModuleNumber = 500;
+            this.ModuleName = SimulationModuleManagerComponent.ModuleName;
+            this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
+            this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 35;
             this.DialogFormat = DialogFormat.DialogDetail;
             this.AddParameter(tlsrMessage);
