@@ -247,20 +247,20 @@ namespace torneTec.Veos.Components.SimulationModuleManager
         /// <returns>The new base address.</returns>
         private uint ComputeArrayAddress(IDataTypeDescriptor dataTypeDescriptor, uint index, uint baseAddress)
         {
-            uint alignment;
+            uint elementSize;
             if (dataTypeDescriptor is IPrimitiveDataTypeDescriptor)
             {
-                IPrimitiveDataTypeDescriptor dataTypeDescriptor1 = dataTypeDescriptor as IPrimitiveDataTypeDescriptor;
-                alignment = TypeUtility.GetSizeOfType(dataTypeDescriptor1.BaseType);
+                IPrimitiveDataTypeDescriptor primitiveDescriptor = dataTypeDescriptor as IPrimitiveDataTypeDescriptor;
+                elementSize = TypeUtility.GetSizeOfType(primitiveDescriptor.BaseType);
             }
             else
             {
-                IRecordDataTypeDescriptor dataTypeDescriptor1 = (IRecordDataTypeDescriptor)dataTypeDescriptor;
+                IRecordDataTypeDescriptor recordDescriptor = (IRecordDataTypeDescriptor)dataTypeDescriptor;
                 uint biggestSize = 0;
-                alignment = (this.ComputeStructAddress(string.Empty, baseAddress, dataTypeDescriptor1.RecordElements.GetEnumerator(), 0, ref biggestSize)) - baseAddress;
+                elementSize = (this.ComputeStructAddress(string.Empty, baseAddress, recordDescriptor.RecordElements.GetEnumerator(), 0, ref biggestSize)) - baseAddress;
             }
 
-            return baseAddress + (index * alignment);
+            return baseAddress + (index * elementSize);
         }
 
         /// <summary>

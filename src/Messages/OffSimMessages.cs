@@ -108,14 +108,14 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// <summary>
         /// Initializes an instance of the <see cref="SymbolNameNotFound"/> class.
         /// </summary>
-        public SymbolNameNotFound(string param1) : base(Severity.SeverityError)
+        public SymbolNameNotFound(string symbolName) : base(Severity.SeverityError)
         {
             this.ModuleName = SimulationModuleManagerComponent.ModuleName;
             this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
             this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 28;
             this.DialogFormat = DialogFormat.DialogOk;
-            this.AddParameter(param1);
+            this.AddParameter(symbolName);
         }
     }
 
@@ -127,14 +127,14 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// <summary>
         /// Initializes an instance of the <see cref="SymbolTableFileNotFound"/> class.
         /// </summary>
-        public SymbolTableFileNotFound(string param1) : base(Severity.SeverityError)
+        public SymbolTableFileNotFound(string fileName) : base(Severity.SeverityError)
         {
             this.ModuleName = SimulationModuleManagerComponent.ModuleName;
             this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
             this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 29;
             this.DialogFormat = DialogFormat.DialogOk;
-            this.AddParameter(param1);
+            this.AddParameter(fileName);
         }
     }
 
@@ -146,14 +146,14 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// <summary>
         /// Initializes an instance of the <see cref="SymbolTableFormatMismatch"/> class.
         /// </summary>
-        public SymbolTableFormatMismatch(string param1) : base(Severity.SeverityError)
+        public SymbolTableFormatMismatch(string fileName) : base(Severity.SeverityError)
         {
             this.ModuleName = SimulationModuleManagerComponent.ModuleName;
             this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
             this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 30;
             this.DialogFormat = DialogFormat.DialogOk;
-            this.AddParameter(param1);
+            this.AddParameter(fileName);
         }
     }
 
@@ -165,14 +165,14 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// <summary>
         /// Initializes an instance of the <see cref="DuplicateSymbolName"/> class.
         /// </summary>
-        public DuplicateSymbolName(string param1) : base(Severity.SeverityInformation)
+        public DuplicateSymbolName(string symbolName) : base(Severity.SeverityInformation)
         {
             this.ModuleName = SimulationModuleManagerComponent.ModuleName;
             this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
             this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 31;
             this.DialogFormat = DialogFormat.DialogOk;
-            this.AddParameter(param1);
+            this.AddParameter(symbolName);
         }
     }
 
@@ -202,15 +202,15 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Messages
         /// <summary>
         /// Initializes an instance of the <see cref="DownloadError"/> class.
         /// </summary>
-        public DownloadError(string param1, string param2) : base(Severity.SeverityError)
+        public DownloadError(string targetFileName, string errorCode) : base(Severity.SeverityError)
         {
             this.ModuleName = SimulationModuleManagerComponent.ModuleName;
             this.MainModuleNumber = SimulationModuleManagerComponent.MainModuleNumber;
             this.SubModuleNumber = SimulationModuleManagerComponent.SubModuleNumber;
             this.MessageCode = 34;
             this.DialogFormat = DialogFormat.DialogOk;
-            this.AddParameter(param1);
-            this.AddParameter(param2);
+            this.AddParameter(targetFileName);
+            this.AddParameter(errorCode);
         }
     }
 
