@@ -135,13 +135,13 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
 
       public byte[] ReadTargetArray(uint address, DataType type, int numberOfElements)
       {
-         byte[] bytes = new byte[(uint)TypeUtility.GetSizeOfType(type) * numberOfElements];
+         byte[] bytes = new byte[TypeUtility.GetSizeOfType(type) * numberOfElements];
 
          lock (this.accessLock)
          {
             try
             {
-               this.tlsrWrapper.Read(this.loginHandle, address, bytes, type.GetHashCode(), (uint)numberOfElements);
+               this.tlsrWrapper.Read(this.loginHandle, address, bytes, (int)type, (uint)numberOfElements);
             }
             catch (Exception e)
             {
@@ -171,7 +171,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
          {
             try
             {
-               this.tlsrWrapper.Write(this.loginHandle, address, values, type.GetHashCode(), (uint)numberOfElements);
+               this.tlsrWrapper.Write(this.loginHandle, address, values, (int)type, (uint)numberOfElements);
             }
             catch (Exception e)
             {
@@ -303,8 +303,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
                   catch (TLSRBaseException e)
                   {
                      OffSimMessageForwarder.Submit(new TLSRErrorDetailMessage(e.Message), OffSimMessageType.Trace);
-                     uint errorCode = e.ErrorCode;
-                     OffSimMessageForwarder.Submit(new TLSRBaseErrorMessage(errorCode.ToString(CultureInfo.InvariantCulture)), OffSimMessageType.Trace);
+                     OffSimMessageForwarder.Submit(new TLSRBaseErrorMessage(e.ErrorCode.ToString(CultureInfo.InvariantCulture)), OffSimMessageType.Trace);
                      throw;
                   }
                }
@@ -343,7 +342,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
          if (!this.isSilMode && tlsrWrappersInfoDict.ContainsKey(this.targetVpuFileName))
          {
             // Get already existing TlsrWrapper object and handles
-            TlsrWrapperInfo tlsrWrapperInfo = (TlsrWrapperInfo)tlsrWrappersInfoDict[targetVpuFileName];
+            TlsrWrapperInfo tlsrWrapperInfo = tlsrWrappersInfoDict[targetVpuFileName];
             this.simServerHandle = tlsrWrapperInfo.SimServerHandle;
             this.loginHandle = tlsrWrapperInfo.LoginHandle;
             tlsrWrapper = tlsrWrapperInfo.TlsrWrapper;

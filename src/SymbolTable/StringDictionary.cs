@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using torneTec.Veos.Common.Libraries.VeosCore;
 using torneTec.Veos.Common.Libraries.VeosTypes;
 using torneTec.Veos.Components.SimulationModuleManager.Exceptions;
+using torneTec.Veos.Components.SimulationModuleManager.Messages;
 using System.Collections;
 
 namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
@@ -36,7 +37,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
             }
             catch
             {
-               OffSimMessageForwarder.Submit(new torneTec.Veos.Components.SimulationModuleManager.Messages.SymbolNameNotFound(index), OffSimMessageType.Trace);
+               OffSimMessageForwarder.Submit(new SymbolNameNotFound(index), OffSimMessageType.Trace);
 
                throw new SymbolNotFoundException(string.Format("Key \"{0}\" not found in symbol table dictionary.", index));
             }
@@ -54,7 +55,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
             this.ignoreList.Add(key);
             this.Remove(key);
 
-            OffSimMessageForwarder.Submit(new torneTec.Veos.Components.SimulationModuleManager.Messages.DuplicateSymbolName(key), OffSimMessageType.Trace);
+            OffSimMessageForwarder.Submit(new DuplicateSymbolName(key), OffSimMessageType.Trace);
          }
          if (!ignoreList.Contains(key))
          {
