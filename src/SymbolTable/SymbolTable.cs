@@ -37,7 +37,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 			if (!File.Exists(xmlFile))
 			{
 				SymbolTableFileNotFound message = new SymbolTableFileNotFound(xmlFile);
-				OffSimMessageForwarder.Submit(message, default(OffSimMessageType));
+				OffSimMessageForwarder.Submit(message, OffSimMessageType.Trace);
 				throw new FileNotFoundException("Symbol table file '" + xmlFile + "' not found!");
 			}
 			XmlDocument doc = new XmlDocument();
@@ -49,7 +49,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 			if (root == null || root.Name != "ddObj" || root.Attributes == null || root.Attributes[0].Value != "Build" || root.Attributes[1].Value != "Build")
 			{
 				SymbolTableFormatMismatch message = new SymbolTableFormatMismatch(xmlFile);
-				OffSimMessageForwarder.Submit(message, default(OffSimMessageType));
+				OffSimMessageForwarder.Submit(message, OffSimMessageType.Trace);
 				throw new SymbolTableImportFailedException("Symbol table root object mismatch");
 			}
 
@@ -77,7 +77,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 						if (value.Attributes == null || value.Attributes.Count < 2)
 						{
 							SymbolTableFormatMismatch message = new SymbolTableFormatMismatch(xmlFile);
-							OffSimMessageForwarder.Submit(message, default(OffSimMessageType));
+							OffSimMessageForwarder.Submit(message, OffSimMessageType.Trace);
 							throw new SymbolTableImportFailedException("Symbol table section object mismatch");
 						}
 
@@ -126,7 +126,6 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 
 						string addressKind = "Default";
 						string name = symbol.Attributes[0].Value;
-						string section = String.Empty;
 						uint address = 0;
 
 						foreach (XmlNode value in symbol.ChildNodes)
@@ -134,7 +133,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 							if (value.Attributes == null || value.Attributes.Count < 2)
 							{
 								SymbolTableFormatMismatch message = new SymbolTableFormatMismatch(xmlFile);
-								OffSimMessageForwarder.Submit(message, default(OffSimMessageType));
+								OffSimMessageForwarder.Submit(message, OffSimMessageType.Trace);
 								throw new SymbolTableImportFailedException("Symbol table symbol object mismatch");
 							}
 
@@ -146,21 +145,10 @@ namespace torneTec.Veos.Components.SimulationModuleManager.SymbolTable
 								case "Address":
 									address = Convert.ToUInt32(value.InnerText, 16);
 									break;
-								case "Section":
-									section = value.InnerText;
-									break;
 							}
 						}
 
-						ISymbol newSymbol;
-						if (this.Sections.ContainsKey(section))
-						{
-							newSymbol = new Symbol(name, address, addressKind);
-						}
-						else
-						{
-							newSymbol = new Symbol(name, address, addressKind);
-						}
+						ISymbol newSymbol = new Symbol(name, address, addressKind);
 						this.Symbols.Add(name, newSymbol);
 						newSymbolGroup.Symbols.Add(name, newSymbol);
 					}
