@@ -11,7 +11,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
     #endregion
 
     /// <summary>
-    /// Tests of the addresses of elements inside struct and array variables (job 7), against the offsets gcc gives:
+    /// Tests of the addresses of elements inside struct and array variables against the offsets gcc gives:
     /// struct { char mode; int setpoint; float limits[2]; } controller; struct { short x; short y; } points[3]; float gains[4].
     /// </summary>
     public class AddressCalculatorTests

@@ -20,7 +20,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
     #endregion
 
     /// <summary>
-    /// Tests of the jobs of ../shared/JOBS.md through the component, started as the host starts it, on the SIL
+    /// Tests of the simulation modules through the component, started as the host starts it, on the SIL
     /// target example/vpu.c built beside the tests. They share the target's memory and so run one after another.
     /// </summary>
     public sealed class SimulationModuleTests : IDisposable
@@ -43,7 +43,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
             this.component.StartShutDown();
         }
 
-        #region Jobs
+        #region Tests
 
         [Fact]
         public void ComponentProvidesItsPortAndAModuleWorksThroughIt()

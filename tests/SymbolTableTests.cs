@@ -10,7 +10,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Tests
     #endregion
 
     /// <summary>
-    /// Tests of reading a symbol table (job 3).
+    /// Tests of reading a symbol table.
     /// </summary>
     public class SymbolTableTests
     {
