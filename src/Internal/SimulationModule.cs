@@ -15,7 +15,6 @@ using torneTec.Veos.Libraries.EnvironmentManager;
 using torneTec.Veos.Libraries.EnvironmentManager.Exceptions;
 using torneTec.Veos.Libraries.TargetLinkSimulationRouter;
 using torneTec.Veos.Libraries.TargetLinkSimulationRouter.Exceptions;
-using DataType = torneTec.Veos.Common.Libraries.VeosTypes.BaseType;
 
 namespace torneTec.Veos.Components.SimulationModuleManager.Internal
 {
@@ -81,7 +80,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
             this.TargetBaseAddress = 0;
          }
 
-         Dictionary<DataType, Alignment> alignmentOfType = new Dictionary<DataType,Alignment>();
+         Dictionary<BaseType, Alignment> alignmentOfType = new Dictionary<BaseType,Alignment>();
 
          foreach (ITargetBaseType baseType in tsmConfiguration.TargetBaseTypes.Values)
          {
@@ -128,12 +127,12 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
          }
       }
 
-      public byte[] ReadTargetValue(uint address, DataType type)
+      public byte[] ReadTargetValue(uint address, BaseType type)
       {
          return this.ReadTargetArray(address, type, 1);
       }
 
-      public byte[] ReadTargetArray(uint address, DataType type, int numberOfElements)
+      public byte[] ReadTargetArray(uint address, BaseType type, int numberOfElements)
       {
          byte[] bytes = new byte[TypeUtility.GetSizeOfType(type) * numberOfElements];
 
@@ -160,12 +159,12 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
          return bytes;
       }
 
-      public void WriteTargetValue(uint address, byte[] value, DataType type)
+      public void WriteTargetValue(uint address, byte[] value, BaseType type)
       {
          this.WriteTargetArray(address, value, type, 1);
       }
 
-      public void WriteTargetArray(uint address, byte[] values, DataType type, int numberOfElements)
+      public void WriteTargetArray(uint address, byte[] values, BaseType type, int numberOfElements)
       {
          lock (this.accessLock)
          {
@@ -204,7 +203,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
                {
                   arr[i] = source[i + startIndex];
                }
-               this.WriteTargetArray(address, arr, DataType.Char, numberOfBytes);
+               this.WriteTargetArray(address, arr, BaseType.Char, numberOfBytes);
             }
          }
       }
@@ -220,7 +219,7 @@ namespace torneTec.Veos.Components.SimulationModuleManager.Internal
             }
             else
             {
-               byte[] arr = this.ReadTargetArray(address, DataType.Char, numberOfBytes);
+               byte[] arr = this.ReadTargetArray(address, BaseType.Char, numberOfBytes);
                for (int i = 0; i < numberOfBytes; i++)
                {
                   target[i + startIndex] = arr[i];
